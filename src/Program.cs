@@ -313,12 +313,11 @@ namespace BrmlToTopas
             {
                 // number of ranges
                 int numRanges = 0;
-                // The count takes only ranges whose status is exactly Measured, while ImportRange
-                // also accepts three other statuses. A range with one of those statuses is written
-                // but not counted in the header.
+                // The count takes the ranges of every status that ImportRange writes: all but
+                // NotMeasured and Unknown.
                 foreach (var rawInfo in rawinfos)
                 {
-                    if (rawInfo.ScanInfos.Any() && rawInfo.MeasurementStatus == bd.RawDataInformation.MeasStatus.Measured)
+                    if (rawInfo.ScanInfos.Any() && rawInfo.MeasurementStatus != bd.RawDataInformation.MeasStatus.NotMeasured && rawInfo.MeasurementStatus != bd.RawDataInformation.MeasStatus.Unknown)
                     {
                         numRanges += rawInfo.ScanInfos.Count();
                     }
@@ -339,7 +338,7 @@ namespace BrmlToTopas
                         foreach (var scanInfo in rawinfo.ScanInfos)
                         {
                             // Ranges that are not imported are left out of the file with no
-                            // marker, so the blocks written can be fewer than _num_ranges.
+                            // marker; _num_ranges does not count them either.
                             if (ImportRange(rawinfo, scanInfo, rangeNumber, out TopasData data))
                             {
                                 topasFile.WriteLine("{");

@@ -553,11 +553,11 @@ namespace BrmlToTopas
 					multFactor = new decimal(1000000000000);
 					break;
 				case UnitSpec.Prefix.Centi:
-					// The double constructor of decimal keeps about 15 significant digits, which
-					// is exact for these powers of ten.
-					multFactor = new decimal(0.01);
+					multFactor = new decimal(100);
 					break;
 				case UnitSpec.Prefix.Kilo:
+					// The double constructor of decimal keeps about 15 significant digits, which
+					// is exact for these powers of ten.
 					multFactor = new decimal(0.001);
 					break;
 				case UnitSpec.Prefix.Mega:
@@ -1063,7 +1063,7 @@ namespace BrmlToTopas
 						switch (to)
 						{
 							case UnitSpec.Base.Pascal:
-								valueDec = valueDec * new decimal(10000);
+								valueDec = valueDec * new decimal(100000);
 								break;
 							default:
 								success = false;
@@ -1074,7 +1074,7 @@ namespace BrmlToTopas
 						switch (to)
 						{
 							case UnitSpec.Base.Bar:
-								valueDec = valueDec / new decimal(10000);
+								valueDec = valueDec / new decimal(100000);
 								break;
 							default:
 								success = false;

@@ -89,6 +89,18 @@ namespace BrmlToTopas.Tests
     }
 
     [Fact]
+    public void CountsEveryRangeThatIsWritten()
+    {
+      string input = this.MakeBrml("mixed.brml", "4.2", RawData("Measured"), RawData("MeasuredBeforeXCEL"), RawData("NotMeasured"));
+
+      Run(input);
+
+      string[] lines = File.ReadAllLines(Path.ChangeExtension(input, ".xy"));
+      Assert.Equal("_num_ranges 2 {", lines[0]);
+      Assert.Equal(2, lines.Count(line => line == "}"));
+    }
+
+    [Fact]
     public void AddsTheExtensionAndNamesTheOutput()
     {
       string input = this.MakeBrml("plain.brml", "4.2", RawData("Measured"));

@@ -43,6 +43,14 @@ namespace BrmlToTopas.Tests
     }
 
     [Fact]
+    public void PrefixAndPressureFactorsAreRight()
+    {
+      Assert.Equal(0.05, UnitConverter.Convert(new UnitSpec(UnitSpec.Prefix.Centi, UnitSpec.Base.Meter), Metre, 5.0), 12);
+      Assert.Equal(100000.0, UnitConverter.Convert(new UnitSpec(UnitSpec.Base.Bar), new UnitSpec(UnitSpec.Base.Pascal), 1.0), 12);
+      Assert.Equal(1.0, UnitConverter.Convert(new UnitSpec(UnitSpec.Base.Pascal), new UnitSpec(UnitSpec.Base.Bar), 100000.0), 12);
+    }
+
+    [Fact]
     public void ReadsAndWritesUnitTexts()
     {
       Assert.True(UnitConverter.StringToUnit(true, "mm") == Millimetre);
