@@ -2,7 +2,6 @@
 // It reads the .brml layout described in the README; only the members that Brml2Topas calls.
 namespace BrukerAXS.Common.DataExtraction
 {
-    using System.Globalization;
     using System.Xml.Linq;
 
     /// <summary>
@@ -48,7 +47,7 @@ namespace BrukerAXS.Common.DataExtraction
             /// </summary>
             public double ValueAsDouble
             {
-                get { return double.TryParse(this.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : double.NaN; }
+                get { return ScanInfo.ReadNumber(this.Value); }
             }
         }
     }

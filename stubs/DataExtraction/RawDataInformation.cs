@@ -30,12 +30,13 @@ namespace BrukerAXS.Common.DataExtraction
 
             this.ScanInfos = rawData.Elements("DataRoutes").Elements("DataRoute").Select(route => new ScanInfo(route)).ToList();
 
-            XElement instrument = rawData.Element("FixedInformation")?.Element("Instrument");
+            XElement fixedInformation = rawData.Element("FixedInformation");
+            XElement instrument = fixedInformation?.Element("Instrument");
             this.PrimaryTrack = TrackInfo.Read(instrument?.Element("PrimaryTracks"));
             this.SecondaryTrack = TrackInfo.Read(instrument?.Element("SecondaryTracks"));
             this.TubeInfo = this.PrimaryTrack?.TubeInfo;
 
-            XElement detectors = rawData.Element("FixedInformation")?.Element("Detectors");
+            XElement detectors = fixedInformation?.Element("Detectors");
             if (detectors != null)
             {
                 this.DetectorInfo = new DetectorInfo(detectors.Elements("InfoData").Select(d => new InfoDataReader(d)).ToList());

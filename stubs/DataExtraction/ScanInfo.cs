@@ -53,7 +53,10 @@ namespace BrukerAXS.Common.DataExtraction
 
         public List<double> TimeValues { get; } = new List<double>();
 
-        private static double ReadNumber(string text)
+        /// <summary>
+        /// A number of the file, read with the invariant culture; NaN where it is not a number.
+        /// </summary>
+        internal static double ReadNumber(string text)
         {
             return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : double.NaN;
         }
