@@ -57,7 +57,7 @@ namespace BrukerAXS.Common.DataExtraction
                     result.ExperimentFileManager.IsLoadedSuccessfully = true;
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is XmlException || ex is UnauthorizedAccessException)
+            catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is XmlException || ex is UnauthorizedAccessException)
             {
                 result.ExperimentFileManager.IsLoadedSuccessfully = false;
             }
