@@ -33,7 +33,7 @@ namespace BrmlToTopas
 
     public override DataEntity Clone()
     {
-      return new BooleanEntity(this.set);
+      return this.CloneFinish(new BooleanEntity(this.set));
     }
 
     public override string ToString()

@@ -179,7 +179,7 @@ namespace BrmlToTopas
       else
       {
         // A bracket at index 0 means no value text before it, so it is rejected.
-        if (indexOfUnitStart == indexOfUnitEnd)
+        if (indexOfUnitStart > indexOfUnitEnd)
           return false;
         // Only the first '[' and first ']' are considered; text after ']' is ignored.
         if (indexOfUnitStart < 1)
@@ -251,8 +251,8 @@ namespace BrmlToTopas
         //=========================================================================
         public static bool operator <(PhysicalValue<T> lhs, PhysicalValue<T> rhs)
         {
-            // Defined through > so both use the same Compare tolerance.
-            return (rhs > lhs);
+            int comp = PhysicalValue<T>.Compare(lhs, rhs);
+            return (comp < 0);
         }
         //=========================================================================
         public static bool operator <(PhysicalValue<T> lhs, int rhs)
@@ -279,13 +279,12 @@ namespace BrmlToTopas
             }
             else if (lhsMain.Unit.BaseUnit == UnitSpec.Base.Scalar)
             {
-                // A scalar factor keeps the other operand's unit, taken from the original operand
-                // though the value is in main units.
-                return new PhysicalValue<double>(new UnitSpec(rhs.Unit), lhsMain.Value * rhsMain.Value);
+                // A scalar factor keeps the other operand's unit, in main units like the value.
+                return new PhysicalValue<double>(new UnitSpec(rhsMain.Unit), lhsMain.Value * rhsMain.Value);
             }
             else if (rhsMain.Unit.BaseUnit == UnitSpec.Base.Scalar)
             {
-                return new PhysicalValue<double>(new UnitSpec(lhs.Unit), lhsMain.Value * rhsMain.Value);
+                return new PhysicalValue<double>(new UnitSpec(lhsMain.Unit), lhsMain.Value * rhsMain.Value);
             }
             else
             {
@@ -416,13 +415,13 @@ namespace BrmlToTopas
         //=========================================================================
         public static PhysicalValue<double> operator +(PhysicalValue<T> lhs, double rhs)
         {
-            PhysicalValue<double> @add = new PhysicalValue<double>(lhs.Unit.BaseUnit, lhs.ToDouble() + rhs);
+            PhysicalValue<double> @add = new PhysicalValue<double>(lhs.Unit.UnitPrefix, lhs.Unit.BaseUnit, lhs.ToDouble() + rhs);
             return @add;
         }
         //=========================================================================
         public static PhysicalValue<int> operator +(PhysicalValue<T> lhs, int rhs)
         {
-            PhysicalValue<int> @add = new PhysicalValue<int>(lhs.Unit.BaseUnit, lhs.ToInt() + rhs);
+            PhysicalValue<int> @add = new PhysicalValue<int>(lhs.Unit.UnitPrefix, lhs.Unit.BaseUnit, lhs.ToInt() + rhs);
             return @add;
         }
 

@@ -489,7 +489,7 @@ namespace BrmlToTopas
             // GetFloatValue, and NaN is not skipped.
             if (rawDataInformation.TubeInfo is bd.TubeInfo tubeInfo)
             {
-                data.Anode = tubeInfo.Parameter("TubeMaterial").Value;
+                data.Anode = tubeInfo.Parameter("TubeMaterial")?.Value;
 
                 data.KA1 = GetFloatValue(tubeInfo.Parameter("WaveLengthAlpha1"));
                 data.KA2 = GetFloatValue(tubeInfo.Parameter("WaveLengthAlpha2"));

@@ -14,7 +14,7 @@ namespace BrmlToTopas
 
     public override DataEntity Clone()
     {
-      return new StringValue(this.text);
+      return this.CloneFinish(new StringValue(this.text));
     }
 
     /// <summary>

@@ -105,6 +105,7 @@ namespace BrmlToTopas
 			UnitConverter.MultiplierDictionary.Add(UnitSpec.Prefix.Micro, UnitResources.MultMicro);
 			UnitConverter.MultiplierDictionary.Add(UnitSpec.Prefix.Nano, UnitResources.MultNano);
 			UnitConverter.MultiplierDictionary.Add(UnitSpec.Prefix.Pico, UnitResources.MultPico);
+			UnitConverter.MultiplierDictionary.Add(UnitSpec.Prefix.Giga, UnitResources.MultGiga);
 
 
 			// Empty text and "r" both map to a default UnitSpec, so a missing unit in the data is
@@ -726,8 +727,9 @@ namespace BrmlToTopas
 		{
 			converted = new decimal(0);
 
-			if (from.Lhs.BaseUnit == UnitSpec.Base.Ampere && from.Rhs.BaseUnit == UnitSpec.Base.Volt ||
-				from.Lhs.BaseUnit == UnitSpec.Base.Volt && from.Rhs.BaseUnit == UnitSpec.Base.Ampere)
+			if (from.Operation == UnitSpecCombined.OpCode.Mult &&
+				(from.Lhs.BaseUnit == UnitSpec.Base.Ampere && from.Rhs.BaseUnit == UnitSpec.Base.Volt ||
+				from.Lhs.BaseUnit == UnitSpec.Base.Volt && from.Rhs.BaseUnit == UnitSpec.Base.Ampere))
 			{
 				if (to.BaseUnit == UnitSpec.Base.Watt)
 				{
@@ -751,8 +753,9 @@ namespace BrmlToTopas
 
 			if (from.BaseUnit == UnitSpec.Base.Watt)
 			{
-				if (to.Lhs.BaseUnit == UnitSpec.Base.Ampere && to.Rhs.BaseUnit == UnitSpec.Base.Volt ||
-					to.Lhs.BaseUnit == UnitSpec.Base.Volt && to.Rhs.BaseUnit == UnitSpec.Base.Ampere)
+				if (to.Operation == UnitSpecCombined.OpCode.Mult &&
+					(to.Lhs.BaseUnit == UnitSpec.Base.Ampere && to.Rhs.BaseUnit == UnitSpec.Base.Volt ||
+					to.Lhs.BaseUnit == UnitSpec.Base.Volt && to.Rhs.BaseUnit == UnitSpec.Base.Ampere))
 				{
 					var valueTemp = ConvertToMain(from.UnitPrefix, value, false);
 					var valueTemp2 = ConvertToMain(to.Lhs.UnitPrefix, valueTemp, true);

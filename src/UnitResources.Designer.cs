@@ -219,6 +219,15 @@ namespace BrmlToTopas {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Giga.
+        /// </summary>
+        internal static string MultGiga {
+            get {
+                return ResourceManager.GetString("MultGiga", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Kilo.
         /// </summary>
         internal static string MultKilo {

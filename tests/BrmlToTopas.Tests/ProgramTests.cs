@@ -46,9 +46,9 @@ namespace BrmlToTopas.Tests
       return console.ToString();
     }
 
-    private static string RawData(string status)
+    private static string RawData(string status, string fixedInformation = "")
     {
-      return "<RawData><MeasurementStatus>" + status + "</MeasurementStatus><DataRoutes>" + Range + "</DataRoutes></RawData>";
+      return "<RawData><MeasurementStatus>" + status + "</MeasurementStatus><DataRoutes>" + Range + "</DataRoutes>" + fixedInformation + "</RawData>";
     }
 
     private string MakeBrml(string name, string version, params string[] rawDataParts)
@@ -86,6 +86,11 @@ namespace BrmlToTopas.Tests
         "{", "_start_finish_npts 20 20.5 6", "80", "95", "260", "410", "230", "90", "}",
       };
       Assert.Equal(expected, File.ReadAllLines(Path.Combine(this.folder, "sample.xy")));
+
+      string tubeWithoutMaterial = "<FixedInformation><Instrument><PrimaryTracks><TrackInfoData><MountedOptics>" +
+        "<InfoData xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:type=\"TubeInfoData\"><WaveLengthAlpha1 Value=\"1.5406\" /></InfoData>" +
+        "</MountedOptics></TrackInfoData></PrimaryTracks></Instrument></FixedInformation>";
+      Assert.Contains("Success", Run(this.MakeBrml("tube.brml", "4.2", RawData("Measured", tubeWithoutMaterial))));
     }
 
     [Fact]

@@ -62,6 +62,7 @@ namespace BrmlToTopas.Tests
       Assert.Throws<ArgumentException>(() => UnitConverter.StringToUnit(true, "xyz"));
 
       Assert.Equal("kW", UnitConverter.GetUnit(true, new UnitSpec(UnitSpec.Prefix.Kilo, UnitSpec.Base.Watt)));
+      Assert.Equal("GW", UnitConverter.GetUnit(true, UnitConverter.TranslateBeringUnit("GW")));
       Assert.Equal("1/s", UnitConverter.GetUnit(new UnitSpecCombined(UnitSpec.Base.None, UnitSpecCombined.OpCode.Div, UnitSpec.Base.Second)));
       Assert.Equal("", UnitConverter.GetUnitOptional(new UnitSpec()));
       Assert.Equal("[mm]", UnitConverter.GetUnitBracketed(Millimetre));
@@ -96,6 +97,11 @@ namespace BrmlToTopas.Tests
       var quotient = Value(Metre, 6) / Value(Second, 2);
       Assert.Equal(3, quotient.Value, 12);
       Assert.True(quotient.Unit == new UnitSpecCombined(Metre, UnitSpecCombined.OpCode.Div, Second));
+      var scaled = new PhysicalValue<double>(UnitSpec.Base.Scalar, 2) * Value(Millimetre, 5);
+      Assert.Equal(10, UnitConverter.Convert(scaled.Unit, Millimetre, scaled.Value), 9);
+      var shifted = Value(Millimetre, 5) + 1.0;
+      Assert.Equal(6, shifted.Value, 12);
+      Assert.True(shifted.Unit == Millimetre);
 
       Assert.True(Value(Metre, 1) < Value(Millimetre, 1001));
       Assert.True(Value(Metre, 1) > Value(Millimetre, 999));
@@ -154,6 +160,7 @@ namespace BrmlToTopas.Tests
       Assert.True(Value(Metre, 1) != Value(Metre, 2));
       Assert.True(new StringValue("a") == new StringValue("a").Clone());
       Assert.True(new BooleanEntity(true) != new StringValue("True"));
+      Assert.True(new BooleanEntity(true) { IsVirtual = true }.Clone().IsVirtual);
     }
 
     [Fact]
