@@ -259,10 +259,10 @@ namespace BrmlToTopas
 		{
 			if (rhs is UnitSpecCombined)
 			{
-				var plusMinus = rhs as UnitSpecCombined;
-				if (IsInterchangeable(plusMinus.Lhs.UnitPrefix, plusMinus.Rhs.UnitPrefix) &&
-					((plusMinus.Lhs.BaseUnit == UnitSpec.Base.Ampere && plusMinus.Rhs.BaseUnit == UnitSpec.Base.Volt) ||
-					(plusMinus.Rhs.BaseUnit == UnitSpec.Base.Ampere && plusMinus.Lhs.BaseUnit == UnitSpec.Base.Volt)))
+				var combined = rhs as UnitSpecCombined;
+				if (IsInterchangeable(combined.Lhs.UnitPrefix, combined.Rhs.UnitPrefix) &&
+					((combined.Lhs.BaseUnit == UnitSpec.Base.Ampere && combined.Rhs.BaseUnit == UnitSpec.Base.Volt) ||
+					(combined.Rhs.BaseUnit == UnitSpec.Base.Ampere && combined.Lhs.BaseUnit == UnitSpec.Base.Volt)))
 				{
 					if (lhs.BaseUnit == UnitSpec.Base.Watt)
 					{
@@ -272,11 +272,11 @@ namespace BrmlToTopas
 			}
 			else if (lhs is UnitSpecCombined)
 			{
-				var plusMinus = lhs as UnitSpecCombined;
-				if (IsInterchangeable(plusMinus.Lhs.UnitPrefix, plusMinus.Rhs.UnitPrefix))
+				var combined = lhs as UnitSpecCombined;
+				if (IsInterchangeable(combined.Lhs.UnitPrefix, combined.Rhs.UnitPrefix))
 				{
-					if (plusMinus.Lhs.BaseUnit == UnitSpec.Base.Ampere && plusMinus.Rhs.BaseUnit == UnitSpec.Base.Volt ||
-						plusMinus.Rhs.BaseUnit == UnitSpec.Base.Ampere && plusMinus.Lhs.BaseUnit == UnitSpec.Base.Volt)
+					if (combined.Lhs.BaseUnit == UnitSpec.Base.Ampere && combined.Rhs.BaseUnit == UnitSpec.Base.Volt ||
+						combined.Rhs.BaseUnit == UnitSpec.Base.Ampere && combined.Lhs.BaseUnit == UnitSpec.Base.Volt)
 					{
 						if (rhs.BaseUnit == UnitSpec.Base.Watt)
 						{
@@ -340,7 +340,7 @@ namespace BrmlToTopas
 				return false;
 			}
 
-			int operatorIndex = 0;
+			int operatorLength = 0;
 			// Division is searched first, so a text holding both operators is split at the
 			// division.
 			int finder = test.IndexOf(UnitResources.OperatorDiv);
@@ -348,19 +348,19 @@ namespace BrmlToTopas
 			if (finder >= 0)
 			{
 				opCode = UnitSpecCombined.OpCode.Div;
-				operatorIndex = UnitResources.OperatorDiv.Length;
+				operatorLength = UnitResources.OperatorDiv.Length;
 			}
 			else
 			{
 				finder = test.IndexOf(UnitResources.OperatorMult);
 				opCode = UnitSpecCombined.OpCode.Mult;
-				operatorIndex = UnitResources.OperatorMult.Length;
+				operatorLength = UnitResources.OperatorMult.Length;
 			}
 
 			if (finder >= 0)
 			{
 				lhs = StringToUnit(invariant, test.Substring(0, finder));
-				rhs = StringToUnit(invariant, test.Substring(finder + operatorIndex));
+				rhs = StringToUnit(invariant, test.Substring(finder + operatorLength));
 				return true;
 			}
 			return false;
@@ -652,8 +652,7 @@ namespace BrmlToTopas
 		public static PhysicalValue<T> Convert<T>(PhysicalValue<T> value, UnitSpec unitTo) where T : struct, IComparable
 		{
 			T newValue = Convert<T>(value.Unit, unitTo, value.Value);
-			PhysicalValue<T> result = new PhysicalValue<T>(unitTo, newValue);
-			return result;
+			return new PhysicalValue<T>(unitTo, newValue);
 		}
 
 		public static bool TryConvert<T>(PhysicalValue<T> value, UnitSpec unitTo, out PhysicalValue<T> converted) where T : struct, IComparable
@@ -781,10 +780,10 @@ namespace BrmlToTopas
 				return true;
 			}
 
-			var isCombinded = from is UnitSpecCombined;
-			var toCombinded = to is UnitSpecCombined;
+			var fromCombined = from is UnitSpecCombined;
+			var toCombined = to is UnitSpecCombined;
 
-			if (isCombinded == true && toCombinded == true)
+			if (fromCombined == true && toCombined == true)
 			{
 				var fromComb = from as UnitSpecCombined;
 				var toComb = to as UnitSpecCombined;
@@ -817,9 +816,9 @@ namespace BrmlToTopas
 				}
 				return false;
 			}
-			else if (isCombinded == true && toCombinded == false || isCombinded == false && toCombinded == true)
+			else if (fromCombined == true && toCombined == false || fromCombined == false && toCombined == true)
 			{
-				if (isCombinded)
+				if (fromCombined)
 				{
 					return TryConvertUsc(from as UnitSpecCombined, to, value, out converted);
 				}
