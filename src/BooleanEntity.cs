@@ -27,8 +27,7 @@ namespace BrmlToTopas
     /// </summary>
     public override string GetBeringString()
     {
-      string ret = (this.Value ? (1).ToString() : (0).ToString());
-      return ret;
+      return this.Value ? "1" : "0";
     }
 
     public override DataEntity Clone()

@@ -90,9 +90,7 @@ namespace BrmlToTopas
         public override DataEntity Clone()
         {
             PhysicalValue<T> clone = new PhysicalValue<T>(this.Unit, this.Value, this.Redundant);
-            DataEntity retClone = this.CloneFinish(clone);
-
-            return retClone;
+            return this.CloneFinish(clone);
         }
         #endregion //DataEntity
 
@@ -344,7 +342,7 @@ namespace BrmlToTopas
         public static PhysicalValue<double> operator /(PhysicalValue<T> lhs, double rhs)
         {
             // Division by zero gives infinity here rather than an exception.
-            return lhs * (1 / (double)rhs);
+            return lhs * (1 / rhs);
         }
         //=========================================================================
         public static PhysicalValue<double> operator /(PhysicalValue<T> lhs, PhysicalValue<T> rhs)
@@ -359,15 +357,15 @@ namespace BrmlToTopas
                 PhysicalValue<T> d;
 
                 PhysicalValue<T>.TrySplit(rhs, out n, out d);
-                PhysicalValue<double> nv = (PhysicalValue<double>)UnitConverter.ConvertToMain(n);
-                PhysicalValue<double> de = (PhysicalValue<double>)UnitConverter.ConvertToMain(d);
+                PhysicalValue<double> numeratorMain = (PhysicalValue<double>)UnitConverter.ConvertToMain(n);
+                PhysicalValue<double> denominatorMain = (PhysicalValue<double>)UnitConverter.ConvertToMain(d);
 
-                PhysicalValue<double> mt;
-                if (lhsMain.Unit == nv.Unit)
-                    mt = new PhysicalValue<double>(new UnitSpec(), lhsMain.Value / nv.Value);
+                PhysicalValue<double> quotient;
+                if (lhsMain.Unit == numeratorMain.Unit)
+                    quotient = new PhysicalValue<double>(new UnitSpec(), lhsMain.Value / numeratorMain.Value);
                 else
-                    mt = new PhysicalValue<double>(new UnitSpecCombined(lhsMain.Unit, UnitSpecCombined.OpCode.Div, nv.Unit), lhsMain.Value / nv.Value);
-                return mt * de;
+                    quotient = new PhysicalValue<double>(new UnitSpecCombined(lhsMain.Unit, UnitSpecCombined.OpCode.Div, numeratorMain.Unit), lhsMain.Value / numeratorMain.Value);
+                return quotient * denominatorMain;
             }
             else
             {
@@ -408,21 +406,18 @@ namespace BrmlToTopas
             PhysicalValue<double> lhsMain = (PhysicalValue<double>)UnitConverter.ConvertToMain(lhs);
             PhysicalValue<double> rhsMain = (PhysicalValue<double>)UnitConverter.ConvertToMain(rhs);
 
-            PhysicalValue<double> @add = new PhysicalValue<double>(lhs.Unit.BaseUnit, lhsMain.ToDouble() + rhsMain.ToDouble());
-            PhysicalValue<double> hasToHaveLhsSpec = UnitConverter.Convert<double>(@add, lhs.Unit);
-            return hasToHaveLhsSpec;
+            PhysicalValue<double> sum = new PhysicalValue<double>(lhs.Unit.BaseUnit, lhsMain.ToDouble() + rhsMain.ToDouble());
+            return UnitConverter.Convert<double>(sum, lhs.Unit);
         }
         //=========================================================================
         public static PhysicalValue<double> operator +(PhysicalValue<T> lhs, double rhs)
         {
-            PhysicalValue<double> @add = new PhysicalValue<double>(lhs.Unit.UnitPrefix, lhs.Unit.BaseUnit, lhs.ToDouble() + rhs);
-            return @add;
+            return new PhysicalValue<double>(lhs.Unit.UnitPrefix, lhs.Unit.BaseUnit, lhs.ToDouble() + rhs);
         }
         //=========================================================================
         public static PhysicalValue<int> operator +(PhysicalValue<T> lhs, int rhs)
         {
-            PhysicalValue<int> @add = new PhysicalValue<int>(lhs.Unit.UnitPrefix, lhs.Unit.BaseUnit, lhs.ToInt() + rhs);
-            return @add;
+            return new PhysicalValue<int>(lhs.Unit.UnitPrefix, lhs.Unit.BaseUnit, lhs.ToInt() + rhs);
         }
 
         //=========================================================================
@@ -484,8 +479,7 @@ namespace BrmlToTopas
             // operand's unit and prefix.
             PhysicalValue<T> cpRhs = UnitConverter.Convert<T>(rhs, lhs.Unit);
             PhysicalValue<double> sub = new PhysicalValue<double>(lhs.Unit, lhs.ToDouble() - cpRhs.ToDouble());
-            PhysicalValue<double> ret = UnitConverter.Convert<double>(sub, lhs.Unit);
-            return ret;
+            return UnitConverter.Convert<double>(sub, lhs.Unit);
         }
 
     public override object GetValue()
@@ -541,15 +535,15 @@ namespace BrmlToTopas
     private static int Compare(PhysicalValue<T> lhs, PhysicalValue<T> rhs)
     {
       int diff;
-      PhysicalValue<T> lhsV;
-      if (UnitConverter.TryConvert<T>(rhs, lhs.Unit, out lhsV))
+      PhysicalValue<T> rhsConverted;
+      if (UnitConverter.TryConvert<T>(rhs, lhs.Unit, out rhsConverted))
       {
         // Floats and doubles use relative tolerance; with lhs zero the tolerance is zero and only
         // an exact zero matches.
         if ((lhs as PhysicalValue<double>) != null || (lhs as PhysicalValue<float>) != null)
         {
           double delta = lhs.ToDouble() * Tolerance;
-          double diffd = lhs.ToDouble() - lhsV.ToDouble();
+          double diffd = lhs.ToDouble() - rhsConverted.ToDouble();
 
           if (Math.Abs(diffd) <= Math.Abs(delta))
             diff = 0;
@@ -560,7 +554,7 @@ namespace BrmlToTopas
         {
           // Integer types compare exactly via decimal.
           decimal lhsDec = StaticHelpers.ToDecimal<T>(lhs.Value);
-          decimal rhsDec = StaticHelpers.ToDecimal<T>(lhsV.Value);
+          decimal rhsDec = StaticHelpers.ToDecimal<T>(rhsConverted.Value);
           diff = Decimal.Compare(lhsDec, rhsDec);
         }
       }

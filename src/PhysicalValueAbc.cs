@@ -66,8 +66,7 @@ namespace BrmlToTopas
         {
             NumberFormatInfo nfi = StaticHelpers.GetInvariantNfi();
 
-            string ret = String.Format(nfi, "{0:G}", this.ToDecimal());
-            return ret;
+            return String.Format(nfi, "{0:G}", this.ToDecimal());
         }
 
         abstract public decimal ToDecimal();
