@@ -355,7 +355,7 @@ namespace BrmlToTopas
                                     // least as many entries as yData.
                                     for (int i = 0; i < data.yData.Length; i++)
                                     {
-                                        topasFile.WriteLine((data.xData[i]).ToString() + " " + (data.yData[i]).ToString() + " " + (data.timeData[i]).ToString());
+                                        topasFile.WriteLine(data.xData[i].ToString() + " " + data.yData[i].ToString() + " " + data.timeData[i].ToString());
                                     }
                                 }
                                 else if (data.timeData != null && data.timeData.Any())
@@ -364,25 +364,25 @@ namespace BrmlToTopas
                                     // The point count is the number of intensities, not a value
                                     // worked out from start, stop and step, so the header always
                                     // matches the lines written below it.
-                                    topasFile.WriteLine("_start_finish_npts {0} {1} {2}", (scanInfo.Start), (scanInfo.Stop), (data.yData.Count()));
+                                    topasFile.WriteLine("_start_finish_npts {0} {1} {2}", scanInfo.Start, scanInfo.Stop, data.yData.Count());
                                     for (int i = 0; i < data.yData.Length; i++)
                                     {
-                                        topasFile.WriteLine((data.yData[i]).ToString() + " " + (data.timeData[i]).ToString());
+                                        topasFile.WriteLine(data.yData[i].ToString() + " " + data.timeData[i].ToString());
                                     }
                                 }
                                 else if (data.xData != null && data.xData.Any())
                                 {
                                     for (int i = 0; i < data.yData.Length; i++)
                                     {
-                                        topasFile.WriteLine((data.xData[i]).ToString() + " " + (data.yData[i]).ToString());
+                                        topasFile.WriteLine(data.xData[i].ToString() + " " + data.yData[i].ToString());
                                     }
                                 }
                                 else
                                 {
-                                    topasFile.WriteLine("_start_finish_npts {0} {1} {2}", (scanInfo.Start), (scanInfo.Stop), (data.yData.Count()));
+                                    topasFile.WriteLine("_start_finish_npts {0} {1} {2}", scanInfo.Start, scanInfo.Stop, data.yData.Count());
                                     for (int i = 0; i < data.yData.Length; i++)
                                     {
-                                        topasFile.WriteLine((data.yData[i]).ToString());
+                                        topasFile.WriteLine(data.yData[i].ToString());
                                     }
                                 }
 
@@ -517,29 +517,29 @@ namespace BrmlToTopas
                     {
                         data.TimePerStep = scanInfo.TimePerStep;
 
-                        int xAxisCount = 0;
+                        int scanInfoCount = 0;
                         // Axis, scan type and range limits come only from the first scan info of
                         // the entry. Start, stop and step still come from the scanInfo passed in.
-                        foreach (var xAxis in rawDataInformation.ScanInfos)
+                        foreach (var entryScanInfo in rawDataInformation.ScanInfos)
                         {
-                            xAxisCount++;
+                            scanInfoCount++;
 
-                            if (xAxisCount == 1)
+                            if (scanInfoCount == 1)
                             {
-                                if (xAxis.XAxisInfo.Count > 0)
+                                if (entryScanInfo.XAxisInfo.Count > 0)
                                 {
-                                    data.ScanAxis = xAxis.XAxisInfo[0].Name;
+                                    data.ScanAxis = entryScanInfo.XAxisInfo[0].Name;
                                 }
                                 else
                                 {
-                                    data.ScanAxis = xAxis.Name;
+                                    data.ScanAxis = entryScanInfo.Name;
                                     // This replaces the name set on the line above, so ScanAxis is
                                     // always "TwoTheta" when the first scan has no x-axis info.
                                     data.ScanAxis = "TwoTheta"; // workaround for HighScore Plus 5.0
                                 }
 
                                 // resolves the possibilities from MEASUREMENTSTEPNODE and XAXISNODE
-                                data.ScanType = xAxis.ScanType;
+                                data.ScanType = entryScanInfo.ScanType;
 
                                 data.Start = scanInfo.Start;
                                 data.Stop = scanInfo.Stop;
@@ -549,7 +549,7 @@ namespace BrmlToTopas
 
                         // When the entry has no scan infos at all, axis and range are set to empty
                         // and zero instead of being left unset.
-                        if (xAxisCount == 0)
+                        if (scanInfoCount == 0)
                         {
                             data.ScanAxis = "";
                             data.Start = 0;
@@ -735,9 +735,7 @@ namespace BrmlToTopas
                 return null;
             }
 
-            var value = GetPhysicalValue(track.Soller, "AxialDivergence");  // HOTFIX
-
-            return value;
+            return GetPhysicalValue(track.Soller, "AxialDivergence");  // HOTFIX
         }
 
         internal static PhysicalValue<double> EvaluateDetectorSlit(bd.TrackInfo track)
@@ -747,9 +745,7 @@ namespace BrmlToTopas
                 return null;
             }
 
-            var value = GetPhysicalValue(track.DetectorSlitInfo, "SlitWidth"); // HOTFIX
-
-            return value;
+            return GetPhysicalValue(track.DetectorSlitInfo, "SlitWidth"); // HOTFIX
         }
 
         private static PhysicalValue<double> GetPhysicalValue(bd.InfoDataReader element, string parameterName)
